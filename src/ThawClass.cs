@@ -49,7 +49,7 @@ namespace SOLTATOR.Compress
 			if(directoryMakeFlag){
 				// For example, C:\a\b.zip gives the folder C:\a\b.
 				path=Path.GetDirectoryName(filePath)
-					+"\\"+Path.GetFileNameWithoutExtension(filePath);
+					+Path.DirectorySeparatorChar+Path.GetFileNameWithoutExtension(filePath);
 				try{
 					Directory.CreateDirectory(path);
 				}
