@@ -7,14 +7,16 @@ namespace Example
 	public class Program
 	{
 		/// <summary>
-		/// Thaws the archive named as the first argument into a new folder and prints that folder.
+		/// Thaws the archive named as the first argument into a new folder, prints that folder and
+		/// exits with the archiver's return code.
 		/// </summary>
-		public static void Main(string[] args){
+		public static int Main(string[] args){
 			ThawClass thaw=new ThawClass();
 			thaw.FilePath=Path.GetFullPath(args[0]);
 			thaw.DirectoryMakeFlag=true;
-			thaw.Thaw();
+			int result=thaw.Thaw();
 			Console.WriteLine(Directory.GetCurrentDirectory());
+			return result;
 		}
 	}
 }

@@ -39,10 +39,12 @@ namespace SOLTATOR.Compress
 
 		/// <summary>
 		/// Changes the process-wide current directory and leaves it changed, because the command
-		/// lines below give no output folder and rely on it.
+		/// lines below give no output folder and rely on it. Returns the archiver's return code,
+		/// which is 0 on success and for an extension that is not listed.
 		/// </summary>
-		public void Thaw(){
+		public int Thaw(){
 			string path,cmdLine;
+			int result=0;
 			StringBuilder sb=new StringBuilder(LCTP.FNAME_MAX32);
 
 			//ディレクトリの作成およびカレントディレクトリの変更
@@ -55,8 +57,8 @@ namespace SOLTATOR.Compress
 				}
 				catch{
 					// When the first name fails, numbers are appended with no separator, giving
-					// b0, b1 and so on. The loop only stops once a creation succeeds, so a failure
-					// that never clears keeps it running forever.
+					// b0, b1 and so on. The loop goes on only while a file holds the name tried, and
+					// any other failure is thrown.
 					int i=0;
 					string tempPath;
 					while(true){
@@ -66,6 +68,9 @@ namespace SOLTATOR.Compress
 							break;
 						}
 						catch{
+							if(!File.Exists(tempPath)){
+								throw;
+							}
 							++i;
 						}
 					}
@@ -82,29 +87,29 @@ namespace SOLTATOR.Compress
 			switch(Path.GetExtension(filePath).ToLower()){
 				case ".zip":
 					cmdLine="-x \""+filePath+"\" *";
-					// The return codes and the output text in sb are ignored.
-					LCTP.ZIP.UnZip(handle,cmdLine,sb,LCTP.FNAME_MAX32);
+					// The output text in sb is ignored.
+					result=LCTP.ZIP.UnZip(handle,cmdLine,sb,LCTP.FNAME_MAX32);
 					break;
 				case ".lzh":
 					cmdLine="X -r2 -a1 \""+filePath+"\" *";
-					LCTP.LHA.Unlha(handle,cmdLine,sb,LCTP.FNAME_MAX32);
+					result=LCTP.LHA.Unlha(handle,cmdLine,sb,LCTP.FNAME_MAX32);
 					break;
 				case ".rar":
 					cmdLine="-x \""+filePath+"\" *";
-					LCTP.RAR.Unrar(handle,cmdLine,sb,LCTP.FNAME_MAX32);
+					result=LCTP.RAR.Unrar(handle,cmdLine,sb,LCTP.FNAME_MAX32);
 					break;
 				case ".gca":
 					cmdLine="e \""+filePath+"\"";
-					LCTP.GCA.UnGCA(handle,cmdLine,sb,LCTP.FNAME_MAX32);
+					result=LCTP.GCA.UnGCA(handle,cmdLine,sb,LCTP.FNAME_MAX32);
 					break;
 				case ".7z":
 					cmdLine="x \""+filePath+"\"";
-					LCTP.Zip7.SevenZip(handle,cmdLine,sb,LCTP.FNAME_MAX32);
+					result=LCTP.Zip7.SevenZip(handle,cmdLine,sb,LCTP.FNAME_MAX32);
 					break;
 				default:
 					break;
 			}
-
+			return result;
 		}
 
 	}

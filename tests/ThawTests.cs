@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using System.Threading.Tasks;
 using SOLTATOR.Compress;
 using Xunit;
 
@@ -61,10 +62,14 @@ namespace Tests
 		}
 
 		[Fact]
-		public void ThawNumbersNewFolderWhenFileBearsItsName(){
+		public void ThawNumbersNewFolderOnlyWhenFileBearsItsName(){
 			File.WriteAllText(Path.Combine(dir,"sample"),"");
 			Thaw(Copy("sample.7z"),true);
 			AssertThawed(Path.Combine(dir,"sample0"));
+			// No folder can ever take a name with a null character in it.
+			Task<Exception> thaw=Task.Run(()=>Record.Exception(()=>Thaw(Path.Combine(dir,"sam\0ple.zip"),true)));
+			Assert.True(thaw.Wait(TimeSpan.FromSeconds(10)));
+			Assert.IsType<ArgumentException>(thaw.Result);
 		}
 
 		[Fact]
