@@ -62,14 +62,14 @@ namespace Tests
 		}
 
 		[Fact]
-		public void ThawNumbersNewFolderOnlyWhenFileBearsItsName(){
+		public async Task ThawNumbersNewFolderOnlyWhenFileBearsItsName(){
 			File.WriteAllText(Path.Combine(dir,"sample"),"");
 			Thaw(Copy("sample.7z"),true);
 			AssertThawed(Path.Combine(dir,"sample0"));
 			// No folder can ever take a name with a null character in it.
 			Task<Exception> thaw=Task.Run(()=>Record.Exception(()=>Thaw(Path.Combine(dir,"sam\0ple.zip"),true)));
-			Assert.True(thaw.Wait(TimeSpan.FromSeconds(10)));
-			Assert.IsType<ArgumentException>(thaw.Result);
+			Assert.Same(thaw,await Task.WhenAny(thaw,Task.Delay(TimeSpan.FromSeconds(10))));
+			Assert.IsType<ArgumentException>(await thaw);
 		}
 
 		[Fact]
